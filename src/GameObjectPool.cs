@@ -19,7 +19,7 @@ public class GameObjectPool
 	public GameObject AddChild(GameObject parent)
 	{
 		if (_pooled.Count == 0)
-			return Object.Instantiate(_prefab, parent.transform);
+			return NGUITools.AddChild(parent, _prefab);
 		GameObject go = _pooled[_pooled.Count - 1];
 		_pooled.RemoveAt(_pooled.Count - 1);
 		go.transform.parent = parent.transform;

@@ -54,6 +54,7 @@ public class LordTitlePayload{
 			{
 				if(ret)
 				{
+					SetUnlockedStatus(lordTitleId, 1);
 					Decode(orgData as Hashtable);
 					if (callback != null)
 					{
