@@ -32,6 +32,12 @@ static class Game
 		return GameServer.inst;
 	}
 
+	// The client asks the server for the account again, as after a reconnect.
+	public static void Login()
+	{
+		MessageHub.inst.GetPortByAction("player:login").SendRequest(null, null, false);
+	}
+
 	public static T Dlg<T>(string name, UIControler.UIParameter param = null) where T : Component
 	{
 		UIManager.inst.OpenDlg(name, param, true);

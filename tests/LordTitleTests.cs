@@ -153,7 +153,7 @@ public class LordTitleTests
 		Assert.Contains("Achievement/AchievementDlg", Game.Log(dlg.OnObtainTitleClick));
 		Pick(dlg, "War Titles", "Warlord");
 		Assert.Contains("MerlinTrials/MelinTrialDlg", Game.Log(dlg.OnObtainTitleClick));
-		MessageHub.inst.GetPortByAction("player:login").SendRequest(null, null, false);
+		Game.Login();
 		Assert.Equal(9, CityManager.inst.mStronghold.mLevel);
 		Assert.DoesNotContain("MelinTrialDlg", Game.Log(dlg.OnObtainTitleClick));
 		Assert.Equal("Merlin's Trials open at stronghold level 10.", Game.Toast());
