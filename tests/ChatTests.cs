@@ -114,6 +114,7 @@ public class ChatTests
 		Assert.Equal(new[] { "Arthur: Hello all" }, Chats.Rows(chat));
 		Assert.Equal(new[] { "Hello all" }, Chats.Sent(server, 100));
 		Assert.Equal("", chat.input.InputText);
+		Assert.False(Game.Find<UIButton>(chat, "BT_Send").isEnabled);
 		chat.OnTagAllianceButtonClick();
 		Chats.Send(chat, "Rally");
 		Assert.Equal(new[] { "Rally" }, Chats.Sent(server, 200));
