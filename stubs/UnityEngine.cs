@@ -57,22 +57,11 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj)
 		{
-			if (!obj) return;
 			var go = obj as GameObject;
-			if (go != null)
-			{
-				if (go.activeInHierarchy) go.Broadcast("OnDisable");
-				go.transform.SetParentSilently(null);
-				go.MarkDestroyed();
-				return;
-			}
-			var c = obj as Component;
-			if (c != null)
-			{
-				if (c is Behaviour && ((Behaviour)c).enabled && c.gameObject.activeInHierarchy) ((Behaviour)c).Send("OnDisable");
-				c.gameObject.components.Remove(c);
-			}
-			obj.destroyed = true;
+			if (!go) return;
+			if (go.activeInHierarchy) go.Broadcast("OnDisable");
+			go.transform.SetParentSilently(null);
+			go.MarkDestroyed();
 		}
 	}
 
