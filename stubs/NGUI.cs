@@ -19,6 +19,7 @@ public class UISprite : UIWidget { public string spriteName; public UIAtlas atla
 public class UITexture : UIWidget { public Texture mainTexture { get; set; } }
 public class UIAtlas : MonoBehaviour {}
 public class UIInput : MonoBehaviour { public string value = ""; }
+public class UIToggle : MonoBehaviour { public bool value; }
 public class UIScrollView : MonoBehaviour { public void ResetPosition() {} }
 
 public class UIButton : MonoBehaviour

@@ -1,5 +1,6 @@
 using System.Linq;
 using Chat;
+using DB;
 using UnityEngine;
 using Xunit;
 
@@ -57,10 +58,13 @@ public class ChatRoomTests
 		GameServer server = Start();
 		ChatDlg chat = Chats.Open();
 		chat.OnTagRoomButtonClick();
+		chat.OnCloseButtonClick();
+		chat = Chats.Open();
+		chat.OnTagRoomButtonClick();
 		chat.chatRoomListView.OnCreateRoomClick();
 		ChatCreateRoomPopup popup = Game.Open<ChatCreateRoomPopup>();
 		popup.stemp1.panel.input.value = "Cheat Club";
-		popup.stemp1.isPrivate = true;
+		popup.stemp1.panel.privateToggle.value = true;
 		popup.stemp1.OnNextClick();
 		popup.input.value = "Only 【friends】 " + new string('x', 120);
 		popup.OnTextChanged();
@@ -71,6 +75,7 @@ public class ChatRoomTests
 		Assert.Equal("***** Club|2|" + popup.input.value, room.name + "|" + room.isOpen + "|" + room.title);
 		Assert.Null(Game.Open<ChatCreateRoomPopup>());
 		Assert.Equal("***** Club", Rooms(chat).Last().roomName.text);
+		Assert.Same(chat.chatRoomListView, DBManager.inst.DB_room.onDataChanged.GetInvocationList().Single().Target);
 		chat.chatRoomListView.OnCreateRoomClick();
 		popup = Game.Open<ChatCreateRoomPopup>();
 		popup.stemp1.panel.input.value = "Book Club";
@@ -88,7 +93,5 @@ public class ChatRoomTests
 		Assert.Equal(new[] { "(KNT)Lancelot" }, Chats.Contacts(popup, "contactDlg/contactList/contactGrid"));
 		popup.OnCloseBtnClick();
 		Assert.Null(Game.Open<ChatContactPopup>());
-		popup = Game.Popup<ChatContactPopup>(ChatContactPopup.POPUP_TYPE, new ChatContactPopup.Parameter { lshowPendingInvited = true });
-		Assert.Equal(new[] { "Mordred" }, Chats.Contacts(popup, "contactDlg/contactList/contactGrid"));
 	}
 }

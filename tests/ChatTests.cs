@@ -60,6 +60,7 @@ public class ChatTests
 		Assert.Equal(new[] { "Lancelot: Hail!" }, Chats.Rows(chat));
 		Assert.True(UIManager.inst.publicHUD.chatMiniDlg.isKingdomChannel);
 		Assert.False(chat.ModButton.gameObject.activeSelf);
+		Assert.False(chat.input.IsUseMegahone() || chat.input.megaphoneSprite.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -77,7 +78,7 @@ public class ChatTests
 		UIManager.inst.CloseDlg();
 		chat = Chats.Open(new ChatDlg.Parameter { isOpenFriend = true, isOpenMegaphone = true });
 		Assert.Equal(new[] { "Mordred" }, Chats.Contacts(Game.Open<ChatContactPopup>(), "contactDlg/contactList/contactGrid"));
-		Assert.True(chat.input.IsUseMegahone());
+		Assert.True(chat.input.IsUseMegahone() && chat.input.megaphoneSprite.gameObject.activeSelf);
 	}
 
 	[Fact]

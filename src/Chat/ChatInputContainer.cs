@@ -48,6 +48,11 @@ public class ChatInputContainer : MonoBehaviour
         get { return _selectedIndex == 0 ? kingdomInput : otherInput; }
     }
 
+    public void OnEnable()
+    {
+        SetMegaphone(_useMegaphone);
+    }
+
     public void Clear()
     {
         kingdomInput.value = string.Empty;

@@ -32,6 +32,11 @@ public class ChatRoomViewController : MonoBehaviour
         roomGrid.gameObject.SetActive(false);
     }
 
+    public void OnDisable()
+    {
+        DBManager.inst.DB_room.onDataChanged -= ShowRooms;
+    }
+
     public void OnCreateRoomClick()
     {
         UIManager.inst.OpenPopup(ChatCreateRoomPopup.POPUP_TYPE, null);

@@ -8,6 +8,7 @@ public class CreateRoomStepDlg1 : MonoBehaviour
     public class Panel
     {
         public UIInput input;
+        public UIToggle privateToggle;
     }
 
     public Panel panel;
@@ -18,11 +19,12 @@ public class CreateRoomStepDlg1 : MonoBehaviour
     {
         gameObject.SetActive(true);
         panel.input.value = string.Empty;
-        isPrivate = false;
+        panel.privateToggle.value = false;
     }
 
     public void OnNextClick()
     {
+        isPrivate = panel.privateToggle.value;
         gameObject.SetActive(false);
         popup.Show(panel.input.value, isPrivate);
     }
