@@ -14,11 +14,8 @@ static class Program
 	{
 		server.players[1] = new GameServer.Player { uid = 1, channelId = 1001, name = "Arthur", allianceTag = "KNT", allianceTitle = 4 };
 		server.players[2] = new GameServer.Player { uid = 2, channelId = 1002, name = "Lancelot", allianceTag = "KNT" };
-		server.players[3] = new GameServer.Player { uid = 3, channelId = 1003, name = "Mordred" };
-		server.friends.Add(2);
 		server.items[201] = 1;
 		server.lordTitles[2] = 0;
-		server.blockedWords.Add("scam");
 		server.messages.Add(new GameServer.Message { uid = 2, channelId = 100, text = "Hail, kingdom!" });
 		GameServer.inst = server;
 		new GameObject("GameEngine").AddComponent<GameEngine>().StartGame();
@@ -31,20 +28,6 @@ static class Program
 		server.Say(2, 100, "Welcome, Arthur!");
 		Host.Frame(0.1f);
 		Show(chat);
-		chat.OnTagAllianceButtonClick();
-		Say(chat, "Rally at dawn");
-		Show(chat);
-		Console.WriteLine("Push notices: " + string.Join(" | ", server.pushNotices.Select(m => m.text)));
-		chat.OnTagPrivateButtonClick();
-		chat.contactList.GetComponentInChildren<ContactBar>().OnClick();
-		Say(chat, "Ready?");
-		Show(chat);
-		chat.ShowPersonalChannel(3);
-		Say(chat, "Who are you?");
-		chat.OnTagKingdomButtonClick();
-		Say(chat, "join my scam");
-		Show(chat);
-		Console.WriteLine("Kingdom messages on the server: " + string.Join(" | ", server.messages.Where(m => m.channelId == 100).Select(m => m.text)));
 		chat.OnCloseButtonClick();
 
 		UIManager.inst.OpenDlg("LordTitle/LordTitleDlg", null, true);
@@ -61,11 +44,6 @@ static class Program
 		titles.OnActivateAvatorClick();
 		ShowTitle(titles);
 		Console.WriteLine("Toast: " + UIManager.inst.toast.label.text.Replace("\n", " - "));
-		titles.OnActivateAvatorClick();
-		ShowTitle(titles);
-		titles.OnTotalBenefitClick();
-		LordTitleTotalBenefitPopup total = UIManager.inst.GetComponentInChildren<LordTitleTotalBenefitPopup>();
-		Console.WriteLine("Total benefits: " + string.Join(", ", total.GetComponentsInChildren<LordTitleBenefitSolt>().Select(Benefit)));
 	}
 
 	static void Say(ChatDlg chat, string text)

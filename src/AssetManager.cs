@@ -29,8 +29,6 @@ public class BuilderFactory
 	public void HandyBuild(UITexture texture, string path, Action<bool> callback)
 	{
 		texture.mainTexture = Resources.Load<Texture>(path);
-		if (callback != null)
-			callback(texture.mainTexture != null);
 	}
 }
 

@@ -34,7 +34,7 @@ public class UseItemConfirmPopUp : Popup
 
 	public void OnUseClick()
 	{
-		Hashtable postData = _param.param != null ? new Hashtable(_param.param) : new Hashtable();
+		Hashtable postData = new Hashtable(_param.param);
 		postData["item_id"] = _item.internalId;
 		postData["amount"] = 1;
 		MessageHub.inst.GetPortByAction("Item:useConsumableItem").SendRequest(postData, (bool ok, object data) =>

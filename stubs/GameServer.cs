@@ -20,7 +20,7 @@ public class GameServer
 
 	public class Room
 	{
-		public long roomId, channelId;
+		public long channelId;
 		public string name, title, isOpen;
 		public Dictionary<long, int> members = new Dictionary<long, int>();  // uid -> 0 member, 1 silenced
 	}
@@ -82,10 +82,9 @@ public class GameServer
 				payload["rooms"] = Rooms();
 				return true;
 			case "Chat:createRoom":
-				var room = new Room { roomId = ++_nextId, channelId = ++_nextId, name = (string)data["name"], title = (string)data["title"], isOpen = (string)data["is_open"] };
+				var room = new Room { channelId = ++_nextId, name = (string)data["name"], title = (string)data["title"], isOpen = (string)data["is_open"] };
 				room.members[uid] = 0;
 				rooms.Add(room);
-				payload["room_id"] = room.roomId;
 				return true;
 			case "Chat:getHistory":
 				long channel = (long)data["channel_id"], target = data.ContainsKey("target_channel_id") ? (long)data["target_channel_id"] : 0;
@@ -167,7 +166,7 @@ public class GameServer
 		{
 			Hashtable members = new Hashtable();
 			foreach (var kv in r.members) members[kv.Key] = kv.Value;
-			list.Add(Utils.Hash("room_id", r.roomId, "channel_id", r.channelId, "name", r.name, "title", r.title, "members", members));
+			list.Add(Utils.Hash("channel_id", r.channelId, "name", r.name, "members", members));
 		}
 		return list;
 	}

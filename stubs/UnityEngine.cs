@@ -30,7 +30,7 @@ namespace UnityEngine
 		// references into the copied hierarchy pointed at the copies. The copy is live.
 		public static T Instantiate<T>(T original, Transform parent = null) where T : Object
 		{
-			GameObject src = original as GameObject ?? ((Component)(Object)original).gameObject;
+			GameObject src = original as GameObject;
 			var map = new Dictionary<Object, Object>();
 			GameObject copy = Clone(src, map);
 			foreach (var kv in map)
@@ -479,7 +479,7 @@ namespace UnityEngine
 
 	public static class LayerMask
 	{
-		static readonly string[] _names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "NGUI" };
+		static readonly string[] _names = { "NGUI" };
 		public static int NameToLayer(string layerName) { return Array.IndexOf(_names, layerName); }
 	}
 

@@ -10,8 +10,8 @@ public class ChatRoomTests
 	static GameServer Start()
 	{
 		GameServer server = Game.Account();
-		var tavern = new GameServer.Room { roomId = 1, channelId = 501, name = "Tavern", title = "Drinks", isOpen = "1" };
-		var jail = new GameServer.Room { roomId = 2, channelId = 502, name = "Jail", title = "Quiet", isOpen = "2" };
+		var tavern = new GameServer.Room { channelId = 501, name = "Tavern", title = "Drinks", isOpen = "1" };
+		var jail = new GameServer.Room { channelId = 502, name = "Jail", title = "Quiet", isOpen = "2" };
 		tavern.members[1] = tavern.members[2] = 0;
 		jail.members[1] = 1;
 		server.rooms.Add(tavern);

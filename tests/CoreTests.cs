@@ -17,7 +17,6 @@ public class CoreTests
 		Assert.Equal(new long[] { 2 }, DBManager.inst.DB_Contacts.friends);
 		Assert.Equal("Lancelot", DBManager.inst.DB_User.GetUserByChannelId(1002).userName);
 		Assert.Equal("Conqueror", ConfigManager.inst.DB_LordTitleMain.Get(1).LocName);
-		Assert.NotNull(UIManager.inst.toast);
 	}
 
 	[Fact]

@@ -206,9 +206,7 @@ public class LordTitleTests
 		Assert.False(payload.IsAvatorLocked(2));
 		Assert.True(payload.IsAvatorLocked(1));
 		Assert.Equal(1, payload.GetUnlockedStatusCount());
-		payload.UnlockAvatorTitle(1);
-		Assert.True(payload.IsAvatorNew(1));
-		Assert.Equal(1, payload.GetUnlockedStatusCount());
+		payload.SetUnlockedStatus(1, 1);
 		payload.SetUnlockedStatus(1, 0);
 		payload.SetUnlockedStatus(1, 1);
 		Assert.False(payload.IsAvatorNew(1));

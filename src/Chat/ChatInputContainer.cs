@@ -19,10 +19,6 @@ public class ChatInputContainer : MonoBehaviour
 
     public int SelectedIndex
     {
-        get
-        {
-            return _selectedIndex;
-        }
         set
         {
             _selectedIndex = value;

@@ -5,18 +5,14 @@ namespace DB
 {
 	public class ChatRoomData
 	{
-		public long roomId;
 		public long channelId;
 		public string name;
-		public string title;
 		public Dictionary<long, ChatRoomMember> members = new Dictionary<long, ChatRoomMember>();
 
 		public ChatRoomData(Hashtable ht)
 		{
-			roomId = (long)ht["room_id"];
 			channelId = (long)ht["channel_id"];
 			name = (string)ht["name"];
-			title = (string)ht["title"];
 			Hashtable status = (Hashtable)ht["members"];
 			foreach (long uid in status.Keys)
 				members.Add(uid, new ChatRoomMember { status = (ChatRoomMember.Status)(int)status[uid] });

@@ -16,8 +16,6 @@ namespace DB
 
 		public void Decode(Hashtable payload)
 		{
-			if (payload == null)
-				return;
 			if (payload.ContainsKey("player"))
 				PlayerData.inst.Decode((Hashtable)payload["player"]);
 			if (payload.ContainsKey("contacts"))
@@ -88,13 +86,12 @@ namespace DB
 		public void Decode(Hashtable ht)
 		{
 			foreach (int itemId in ht.Keys)
-				_items[itemId] = new ConsumableItemData { internalId = itemId, quantity = (int)ht[itemId] };
+				_items[itemId] = new ConsumableItemData { quantity = (int)ht[itemId] };
 		}
 	}
 
 	public class ConsumableItemData
 	{
-		public int internalId;
 		public int quantity;
 	}
 
