@@ -34,6 +34,8 @@ public class ChatRoomTests
 		Assert.Equal((int)ChatTabType.room, Game.Find<PageTabsMonitor>(chat, "tabs").currentTab);
 		Assert.False(Game.Shown(chat, "msgContainer"));
 		Assert.Equal(new[] { "Tavern", "Jail" }, Rooms(chat).Select(r => r.roomName.text));
+		server.LeaveAlliance();
+		Assert.Same(chat, Game.Open<ChatDlg>());
 		Rooms(chat)[0].OnClick();
 		Assert.Equal("Tavern", Game.Text(chat, "channelTitle"));
 		Assert.Equal(new[] { "Lancelot: Cheers" }, Chats.Rows(chat));

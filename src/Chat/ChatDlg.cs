@@ -236,7 +236,7 @@ namespace Chat
 
         public void OnAllianceQuit()
         {
-            if (!isPrivateChannel && _chatManager.GetChatChannel(_channel.channelId) == null)
+            if (!isPrivateChannel && _channel != null && _chatManager.GetChatChannel(_channel.channelId) == null)
             {
                 UIManager.inst.CloseDlg();
             }
