@@ -60,9 +60,9 @@ public class ChatCreateRoomPopup : UI.Popup
         {
             if (result)
             {
-                MessageHub.inst.GetPortByAction("Chat:getInitChatRooms").SendRequest(null, (bool arg1, object arg2) =>
+                MessageHub.inst.GetPortByAction("Chat:getInitChatRooms").SendRequest(null, (bool ret, object data) =>
                 {
-                    if (arg1)
+                    if (ret)
                     {
                         UIManager.inst.ClosePopup(ID, null);
                     }

@@ -393,13 +393,13 @@ public class LordTitleDlg : Dialog
 			switch(pInfo.link)
 			{
 				case "1":
-					UIManager.inst.OpenDlg("Achievement/AchievementDlg",(UIControler.UIParameter)null,true);
+					UIManager.inst.OpenDlg("Achievement/AchievementDlg",null,true);
 					break;
 				case "2":
 					GameConfigInfo cfg = ConfigManager.inst.DB_GameConfig.GetData("merlin_trials_stronghold_level_min");
 					if(cfg == null || (cfg != null && cfg.ValueInt <= PlayerData.inst.CityData.mStronghold.mLevel))
 					{
-						UIManager.inst.OpenDlg("MerlinTrials/MelinTrialDlg",(UIControler.UIParameter)null,true);
+						UIManager.inst.OpenDlg("MerlinTrials/MelinTrialDlg",null,true);
 					}
 					else
 					{
