@@ -8,7 +8,7 @@ public class ChatContactPopup : UI.Popup
 
     public class Parameter : PopupParameter
     {
-        public bool lshowPendingInvited;
+        public bool showPendingInvited;
     }
 
     public ChatContactPopup()
@@ -18,7 +18,7 @@ public class ChatContactPopup : UI.Popup
     public override void OnShow(UIControler.UIParameter orgParam)
     {
         base.OnShow(orgParam);
-        contactDlg.OnShow((orgParam as Parameter).lshowPendingInvited);
+        contactDlg.OnShow((orgParam as Parameter).showPendingInvited);
     }
 
     public override void OnHide(UIControler.UIParameter orgParam)

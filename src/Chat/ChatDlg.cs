@@ -249,7 +249,7 @@ namespace Chat
 
         public void OnContactButtonClick()
         {
-            UIManager.inst.OpenPopup("Chat/ChatContactPopup", new ChatContactPopup.Parameter() { lshowPendingInvited = false });
+            UIManager.inst.OpenPopup("Chat/ChatContactPopup", new ChatContactPopup.Parameter() { showPendingInvited = false });
         }
 
         public void OnHypelinkButtonClick()
@@ -813,7 +813,7 @@ namespace Chat
             {
                 if (param.isOpenFriend)
                 {
-                    UIManager.inst.OpenPopup("Chat/ChatContactPopup",new ChatContactPopup.Parameter() { lshowPendingInvited = true });
+                    UIManager.inst.OpenPopup("Chat/ChatContactPopup",new ChatContactPopup.Parameter() { showPendingInvited = true });
                 }
 
                 switch (param.channelType)
