@@ -284,7 +284,7 @@ namespace UnityEngine
 		}
 	}
 
-	// Builds a view (prefab) from its script, as shared/DESIGN.md section 4 describes.
+	// Builds a view (prefab) from its script, every slot filled; a slot named in Resources/views.txt gets a view of its own.
 	static class Views
 	{
 		static Dictionary<string, string> _lines;
